@@ -1,4 +1,3 @@
-using Kactus.Contratos.Extenso;
 using System;
 using System.Runtime.InteropServices;
 

@@ -1,4 +1,3 @@
-using Kactus.Contratos.Extenso;
 using KactusDiscovery;
 using KNmRceseBD.ServiceReference;
 using System;
