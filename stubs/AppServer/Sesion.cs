@@ -24,6 +24,11 @@ namespace AppServer
             return cmd;
         }
 
+        private int Ejecutar(string sql, IEnumerable<object> valores)
+        {
+            using (SqliteCommand cmd = Comando(sql, valores)) { return cmd.ExecuteNonQuery(); }
+        }
+
         /// <summary>
         /// Each row as an object[] of its values, SQL NULL as null.
         /// </summary>
@@ -98,10 +103,7 @@ namespace AppServer
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
-            using (SqliteCommand cmd = Comando(CommandText, Params as object[] ?? new[] { Params }))
-            {
-                Params = cmd.ExecuteNonQuery();
-            }
+            Params = Ejecutar(CommandText, Params as object[] ?? new[] { Params });
         }
 
         /// <summary>
@@ -116,7 +118,7 @@ namespace AppServer
                 try
                 {
                     string valores = string.Join(", ", fila.Select((v, i) => "@p" + (i + 1)));
-                    using (SqliteCommand cmd = Comando("insert into " + ProviderName + " values (" + valores + ")", fila)) { cmd.ExecuteNonQuery(); }
+                    Ejecutar("insert into " + ProviderName + " values (" + valores + ")", fila);
                 }
                 catch (SqliteException) { fallidas.Add(fila); }
             }
@@ -148,7 +150,7 @@ namespace AppServer
 
         public void ActualizarSalidas(string pStCodProg)
         {
-            using (SqliteCommand cmd = Comando("insert into salidas values (@p1, @p2, @p3)", new[] { Usuario, empresa, pStCodProg })) { cmd.ExecuteNonQuery(); }
+            Ejecutar("insert into salidas values (@p1, @p2, @p3)", new[] { Usuario, empresa, pStCodProg });
         }
     }
 }
