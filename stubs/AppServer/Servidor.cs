@@ -103,7 +103,7 @@ namespace AppServer
             }
             catch (IOException) { }
             catch (ObjectDisposedException) { }
-            lock (clientes) { clientes.Remove(cliente); }
+            finally { lock (clientes) { clientes.Remove(cliente); } }
         }
 
         private static byte[] Leer(Stream s, int tamano)
