@@ -387,14 +387,15 @@ namespace KNmRceseBD
 
         #region"Set AppServer"
         /// <summary>
-        /// Replaces the channel without closing the old one, and saves the arguments for later
-        /// reconnects.
+        /// Aborts the old channel, which a reconnect finds faulted, replaces it, and saves the
+        /// arguments for later reconnects.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB) 
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null) { ((IClientChannel)com).Abort(); }
             ServiceWrapper<IKactusService> _channelFactory = new ServiceWrapper<IKactusService>(valueA,valueB);
             com = _channelFactory.Channel;
         }

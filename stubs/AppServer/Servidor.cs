@@ -48,6 +48,11 @@ namespace AppServer
             lock (clientes) { clientes.ForEach(c => c.Close()); }
         }
 
+        /// <summary>
+        /// Connections still open.
+        /// </summary>
+        public int Conexiones { get { lock (clientes) { return clientes.Count; } } }
+
         private void Aceptar()
         {
             try

@@ -159,6 +159,14 @@ namespace KNmRceseBD.Tests
         }
 
         [Fact]
+        public void Set_AppserverDeNuevoCierraLaConexionAnterior()
+        {
+            cliente.Set_Appserver("localhost:" + puerto, "KNmRceseWCF");
+            for (int i = 0; i < 50 && servidor.Conexiones > 0; i++) { System.Threading.Thread.Sleep(100); }
+            Assert.Equal(0, servidor.Conexiones);
+        }
+
+        [Fact]
         public void UnFaultDelServidorLlegaComoCOMExceptionConSuTexto()
         {
             KNmRcese otro = new KNmRcese();
