@@ -59,23 +59,23 @@ namespace KNmRceseBD
         {
             try
             {
-                object D = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull.Value, so the COM caller gets a VARIANT null rather
                 // than an empty value.
-                return (D == null) ? DBNull.Value : D;
+                return (result == null) ? DBNull.Value : result;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (System.ServiceModel.CommunicationException exp)
             {
                 InicializaServer();
-                object D = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (D == null) ? DBNull.Value : D;
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (result == null) ? DBNull.Value : result;
             }
             catch (System.TimeoutException exp)
             {
                 InicializaServer();
-                object D = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (D == null) ? DBNull.Value : D;
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (result == null) ? DBNull.Value : result;
             }
             catch (Exception exp) { throw new COMException(exp.GetType().FullName + exp.Message); }
         }
@@ -90,20 +90,20 @@ namespace KNmRceseBD
             if (CommandText == null) { CommandText = ""; }
             // DBNull becomes "", so the service gets the one-element array { "" }.
             if (Params is DBNull) { Params = ""; }
-            object[] pDataOUT;
+            object[] arrParams;
             // A lone value is wrapped. For example, 5 becomes { 5 }.
             if (Params is object[] && !(Params is DBNull))
             {
-                pDataOUT = (object[])Params;
+                arrParams = (object[])Params;
             }
             else
             {
-                pDataOUT = new object[] { Params };
+                arrParams = new object[] { Params };
             }
 
             try
             {
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataOUT, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -111,16 +111,16 @@ namespace KNmRceseBD
             catch (System.ServiceModel.CommunicationException exp)
             {
                 InicializaServer();
-                // The retry reuses pDataOUT, which the failed call may already have written
+                // The retry reuses arrParams, which the failed call may already have written
                 // through ref.
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataOUT, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
                 return result;
             }
             catch (System.TimeoutException exp)
             {
                 InicializaServer();
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataOUT, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -231,9 +231,9 @@ namespace KNmRceseBD
                 object[] p_data_out_conversion = null;
                 // Throws InvalidCastException, which becomes a COMException, when p_data_in is not
                 // an object[].
-                int p_txtError_ok = com.ProgramLogin((object[])p_data_in, out p_data_out_conversion, out p_txtError);
+                int result = com.ProgramLogin((object[])p_data_in, out p_data_out_conversion, out p_txtError);
                 p_data_out = p_data_out_conversion;
-                return p_txtError_ok;
+                return result;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (System.ServiceModel.CommunicationException exp)
