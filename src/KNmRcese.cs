@@ -92,7 +92,7 @@ namespace KNmRceseBD
             if (Params is DBNull) { Params = ""; }
             object[] arrParams;
             // A lone value is wrapped. For example, 5 becomes { 5 }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 arrParams = (object[])Params;
             }
@@ -228,7 +228,7 @@ namespace KNmRceseBD
             try
             {
                 g_data_in = p_data_in;
-                object[] p_data_out_conversion = null;
+                object[] p_data_out_conversion;
                 // Throws InvalidCastException, which becomes a COMException, when p_data_in is not
                 // an object[].
                 int result = com.ProgramLogin((object[])p_data_in, out p_data_out_conversion, out p_txtError);
@@ -309,9 +309,8 @@ namespace KNmRceseBD
             try
             {
 
-                object[] arr = (object[])pArrPrograma;
                 object[] outObject;
-                com.BuscarPathProgramaArreglo(arr, pStParams, pStTipUsua, pStCodUsua, out outObject);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out outObject);
                 pDataOUT = outObject;    
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
@@ -324,10 +323,7 @@ namespace KNmRceseBD
         {
             try
             {
-                object[] arr = (object[])pDataIN;
-
-                int result = com.GenerarRMT(arr);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (System.ServiceModel.CommunicationException exp) { throw new COMException(exp.GetType().FullName + "  " + Message); }
@@ -339,8 +335,7 @@ namespace KNmRceseBD
         {
             try
             {
-                object[] arr = (object[])pDataIN;
-                com.AsignaEmpresa(arr);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (System.ServiceModel.CommunicationException exp) { throw new COMException(exp.GetType().FullName + "  " + Message); }
@@ -357,9 +352,8 @@ namespace KNmRceseBD
             try
             {
 
-                object[] arr = (object[])pDataIN;
                 object[] outObject;                
-                int result = com.EjecutarSQL(arr, out outObject, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out outObject, out pStError);
                 pDataOUT = outObject;
                 return result;
             }
@@ -367,18 +361,16 @@ namespace KNmRceseBD
             catch (System.ServiceModel.CommunicationException exp)
             {
                 InicializaServer();
-                object[] arr = (object[])pDataIN;
                 object[] outObject;
-                int result = com.EjecutarSQL(arr, out outObject, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out outObject, out pStError);
                 pDataOUT = outObject;
                 return result;
             }
             catch (System.TimeoutException exp)
             {
                 InicializaServer();
-                object[] arr = (object[])pDataIN;
                 object[] outObject;
-                int result = com.EjecutarSQL(arr, out outObject, out pStError);
+                int result = com.EjecutarSQL((object[])pDataIN, out outObject, out pStError);
                 pDataOUT = outObject;
                 return result;
             }
@@ -396,8 +388,7 @@ namespace KNmRceseBD
             g_valueB = valueB;
 
             if (com != null) { ((IClientChannel)com).Abort(); }
-            ServiceWrapper<IKactusService> _channelFactory = new ServiceWrapper<IKactusService>(valueA,valueB);
-            com = _channelFactory.Channel;
+            com = new ServiceWrapper<IKactusService>(valueA,valueB).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {
